@@ -113,7 +113,7 @@ public class KNmRcesaTests : IDisposable
         var component = LoggedIn();
         object ownerData = "od", param = "p";
 
-        Assert.Equal("session", ((string)component.AS_GetProviderNames()).Substring(0, 7));
+        Assert.EndsWith("user ana: AS_GetProviderNames ", (string)component.AS_GetProviderNames());
         Assert.EndsWith("AS_GetParams 'Clientes' 'od'", Text(component.AS_GetParams("Clientes", ref ownerData)));
         Assert.EndsWith("AS_RowRequest 'Clientes' 7 2 'od'", Text(component.AS_RowRequest("Clientes", 7, 2, ref ownerData)));
         component.AS_Execute("Clientes", "delete", ref param, ref ownerData);
