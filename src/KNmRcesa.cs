@@ -22,7 +22,7 @@ namespace KNmRcesaBD
     {
         /// <summary>
         /// Replaced on every Set_Appserver call, including the reconnects done by InicializaServer.
-        /// The old channel is neither closed nor aborted at that point.
+        /// The old channel is aborted at that point.
         /// </summary>
         private KNmRcesaBD.ServiceReference.IAppServerService com;
 
@@ -54,14 +54,14 @@ namespace KNmRcesaBD
 
         /// <summary>
         /// A null result becomes DBNull.Value, so the COM caller gets a variant it can test.
-        /// Connection and timeout errors reconnect, log in again and retry once. An exception from
-        /// the retry is not caught here and reaches the caller as is.
+        /// Connection errors reconnect, log in again and retry once. An exception from the retry is
+        /// not caught here and reaches the caller as is. A timeout reconnects and logs in again too,
+        /// but does not retry: the caller gets the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object lData_Out;
             object lData_Out2;
-            object lData_Out3;
 
             try
             {
@@ -97,18 +97,11 @@ namespace KNmRcesaBD
                     return lData_Out2;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                lData_Out3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lData_Out3 == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lData_Out3;
-                }
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -535,8 +528,9 @@ namespace KNmRcesaBD
         }
 
         /// <summary>
-        /// Connection and timeout errors reconnect and retry once, the same way as AS_ApplyUpdates.
-        /// On the retry, pStError and pDataOUT come only from the second call.
+        /// Connection errors reconnect and retry once, and a timeout reconnects without a retry,
+        /// the same way as AS_ApplyUpdates. On the retry, pStError and pDataOUT come only from the
+        /// second call.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -562,15 +556,11 @@ namespace KNmRcesaBD
                 return vIntRetorno;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                Object[] lArrData = (Object[])pDataIN;
-                object[] pDataOUTR;
-                int vIntRetorno = com.EjecutarSQL(lArrData, out pDataOUTR, out pStError);
-                pDataOUT = pDataOUTR;
-                return vIntRetorno;
-
+                // The server may have run the statement already, so it is not sent again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -602,6 +592,8 @@ namespace KNmRcesaBD
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmRcesaBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
 
         }
@@ -618,8 +610,7 @@ namespace KNmRcesaBD
         #region Dispose()
         /// <summary>
         /// A faulted WCF channel cannot be closed cleanly; Close would throw, so it is aborted
-        /// instead. Only the current channel is released; channels replaced by earlier reconnects
-        /// are not.
+        /// instead. Channels replaced by earlier reconnects were aborted by Set_Appserver.
         /// </summary>
         public void Dispose()
         {

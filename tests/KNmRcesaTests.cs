@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -30,6 +31,7 @@ public class KNmRcesaTests : IDisposable
     public void Dispose()
     {
         host.Abort();
+        AppServerService.Delay = 0;
     }
 
     private KNmRcesa LoggedIn(string user = "ana")
@@ -49,6 +51,16 @@ public class KNmRcesaTests : IDisposable
     {
         host.Abort();
         host = AppServerService.Start(Port, Name);
+    }
+
+    /// <summary>
+    /// Makes the server answer each call after the component's channel has stopped waiting.
+    /// </summary>
+    private static void AnswerTooLate(KNmRcesa component)
+    {
+        var channel = (IContextChannel)typeof(KNmRcesa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(500);
+        AppServerService.Delay = 1500;
     }
 
     private static string Text(object packet)
@@ -97,6 +109,10 @@ public class KNmRcesaTests : IDisposable
         object errors = component.AS_ApplyUpdates("Clientes", new byte[0], 0, out errorCount, ref ownerData);
         Assert.Equal(1, errorCount);
         Assert.EndsWith("AS_ApplyUpdates 'Clientes' <> 0 'od'", Text(errors));
+
+        AnswerTooLate(component);
+        var e = Assert.Throws<COMException>(() => component.AS_ApplyUpdates("Clientes", new byte[] { 2 }, 0, out errorCount, ref ownerData));
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
     }
 
     [Fact]
@@ -175,8 +191,15 @@ public class KNmRcesaTests : IDisposable
         object dataOut;
         string error;
 
+        // Mono reports the dropped session as a timeout, after which the statement is not sent
+        // again; either way the component has connected and logged in again for the next call.
+        try { component.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error); } catch (COMException) { }
         Assert.Equal(0, component.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         Assert.Contains(" user luis: EjecutarSQL { 'select 1' }", (string)((object[])dataOut)[0]);
+
+        AnswerTooLate(component);
+        var e = Assert.Throws<COMException>(() => component.EjecutarSQL(new object[] { "update t set n = n + 1" }, out dataOut, out error));
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
     }
 
     [Fact]

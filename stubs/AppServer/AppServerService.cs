@@ -16,6 +16,11 @@ namespace AppServer
         private static int sessions;
 
         /// <summary>
+        /// Milliseconds that every call waits, after it is printed, before it answers; 0 unless set.
+        /// </summary>
+        public static int Delay;
+
+        /// <summary>
         /// Set by a successful ProgramLogin; every operation but BuscarFechaServidor needs it.
         /// </summary>
         private string user;
@@ -37,6 +42,7 @@ namespace AppServer
         {
             string shown = operation + " " + string.Join(" ", input.Select(Show));
             Console.WriteLine(shown);
+            Thread.Sleep(Delay);
             if (user == null)
                 throw new FaultException(operation + " refused: the session has not logged in");
             if (operation.StartsWith("AS_") && input.Length > 0 && string.IsNullOrEmpty((string)input[0]))
