@@ -13,7 +13,7 @@ namespace KNmRcesaBD
     [Guid("74348EA6-1F24-481B-A64A-E7FD8E9867BE")]
     public interface IKNmRcesa
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string serverAddress, string serviceName);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -38,8 +38,8 @@ namespace KNmRcesaBD
         /// The two arguments of the last Set_Appserver call, kept so InicializaServer can rebuild
         /// the channel with the same values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_serverAddress;
+        private string g_serviceName;
 
         /// <summary>
         /// User-facing text put in place of the exception message for timeouts and for some
@@ -577,7 +577,7 @@ namespace KNmRcesaBD
         /// against the new channel.
         /// </summary>
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             // ProgramLogin overwrites g_data_in with the same value, so the saved login data stays
             // the same.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
@@ -589,12 +589,12 @@ namespace KNmRcesaBD
         /// Public through IKNmRcesa so COM clients can point the component at a server. The
         /// arguments are stored for later reconnects before the channel is created.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string serverAddress, string serviceName) {
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KNmRcesaBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmRcesaBD.ServiceReference.IAppServerService>(serverAddress, serviceName).Channel;
 
         }
         #endregion
