@@ -2,7 +2,6 @@ using System;
 
 namespace KNmRcesaBD
 {
-    using System;
     using System.Runtime.InteropServices;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 namespace KNmRcesaBD
 {
-    using System;
     using System.ServiceModel;
     using System.Runtime.InteropServices;
     using KactusDiscovery;
@@ -18,13 +17,13 @@ namespace KNmRcesaBD
     [ProgId("KNmRcesaBD.KNmRcesa")]
     [Guid("F8C68384-DED2-435D-A58B-24E7C7F71514")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class KNmRcesa : KNmRcesaBD.IKNmRcesa, Midas.IAppServer, IDisposable
+    public class KNmRcesa : IKNmRcesa, Midas.IAppServer, IDisposable
     {
         /// <summary>
         /// Replaced on every Set_Appserver call, including the reconnects done by InicializaServer.
         /// The old channel is aborted at that point.
         /// </summary>
-        private KNmRcesaBD.ServiceReference.IAppServerService com;
+        private IAppServerService com;
 
         /// <summary>
         /// The last ProgramLogin input, kept so InicializaServer can log in again with the same
@@ -111,7 +110,7 @@ namespace KNmRcesaBD
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            object[] lArrParam = null;
+            object[] lArrParam;
             object lData_Out;
             object lData_Out2;
             object lData_Out3;
@@ -125,12 +124,12 @@ namespace KNmRcesaBD
 
             // A DBNull Params becomes "" and is then wrapped as a one-element array, so the server
             // always gets a non-null Object[]. Example: DBNull gives { "" }, and 5 gives { 5 }.
-            if (Params is System.DBNull)
+            if (Params is DBNull)
             {
                 Params = "";
             }
 
-            if (Params is Object[] && !(Params is System.DBNull))
+            if (Params is Object[])
             {
                 lArrParam = (Object[])Params;
             }
@@ -182,7 +181,7 @@ namespace KNmRcesaBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] lArrData;
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
             {
                 lArrData = (Object[])Data;
             }
@@ -481,8 +480,7 @@ namespace KNmRcesaBD
             try
             {
                 Object[] lArrData = (Object[])pDataIN;
-                int pDataOUTR = com.GenerarRMT(lArrData);
-                return pDataOUTR;
+                return com.GenerarRMT(lArrData);
             }
             catch (FaultException e)
             {
@@ -594,7 +592,7 @@ namespace KNmRcesaBD
             g_serviceName = serviceName;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KNmRcesaBD.ServiceReference.IAppServerService>(serverAddress, serviceName).Channel;
+            com = new ServiceWrapper<IAppServerService>(serverAddress, serviceName).Channel;
 
         }
         #endregion
